@@ -30,6 +30,9 @@ namespace Logging
         raima,
         externalServices,
         logger,
+        PosHardware,
+        POS_Devices,
+        OMS,
     }
 
     public class Logger

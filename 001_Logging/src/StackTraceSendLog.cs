@@ -1,9 +1,11 @@
 /*
- * Serialises a StackTraceInfo to JSON and posts it over HTTP with basic authentication to a fixed
- * error-reporting address. Any failure while building or sending returns false instead of
- * throwing, so reporting a crash cannot raise a second exception in the caller.
+ * Serialises a StackTraceInfo to JSON and posts it over HTTP with basic authentication to the
+ * error-reporting address (ErrorLogAddress in appSettings, else a fixed one). Any failure while
+ * building or sending returns false instead of throwing, so reporting a crash cannot raise a
+ * second exception in the caller.
  */
 using System;
+using System.Configuration;
 using System.Net;
 using System.Text;
 
@@ -13,7 +15,7 @@ namespace Logging
     {
         private string user = "crashreporter";
         private string password = "<PASSWORD>";
-        private string address = "http://errorlog.example:3001/v1/error";
+        private string address = ConfigurationManager.AppSettings["ErrorLogAddress"] ?? "http://errorlog.example:3001/v1/error";
 
 
         public StackTraceSendLog() {}
