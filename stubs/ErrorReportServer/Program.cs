@@ -32,9 +32,12 @@ namespace ErrorReportServer
             listener.Start();
             new Thread(() =>
             {
-                while (listener.IsListening)
+                while (true)
                 {
-                    try { Handle(listener.GetContext(), folder); }
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); }
+                    catch (Exception) { return; } // the listener was closed
+                    try { Handle(context, folder); }
                     catch (Exception e) { Console.WriteLine("Request failed: " + e.Message); }
                 }
             }) { IsBackground = true }.Start();

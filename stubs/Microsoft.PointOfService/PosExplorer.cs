@@ -127,12 +127,13 @@ namespace Microsoft.PointOfService
 
         private void SetDrawerOpened(bool opened)
         {
+            // The status is reported before a waiter in WaitForDrawerClose is let go.
             lock (m_Lock)
             {
                 DrawerOpened = opened;
+                StatusUpdateEvent?.Invoke(this, new StatusUpdateEventArgs(opened ? 1 : 0));
                 Monitor.PulseAll(m_Lock);
             }
-            StatusUpdateEvent?.Invoke(this, new StatusUpdateEventArgs(opened ? 1 : 0));
         }
     }
 
