@@ -82,13 +82,12 @@ namespace PosHardware.Tests
         {
             string folder = Path.Combine(Directory.GetCurrentDirectory(), ConfigurationManager.AppSettings["PrinterName"]);
             Directory.CreateDirectory(folder);
-            int printed = Directory.GetFiles(folder).Length;
+            string[] printed = Directory.GetFiles(folder);
             byte[] document = { 0x50, 0x4b, 0x03, 0x04, 0x00, 0xff, 0x10 };
             using (var client = new PosClient())
             {
                 client.Service.PrintReport(new Report { Data = Convert.ToBase64String(document) });
-                string file = Directory.GetFiles(folder).OrderBy(File.GetCreationTimeUtc).Last();
-                Assert.Equal(printed + 1, Directory.GetFiles(folder).Length);
+                string file = Assert.Single(Directory.GetFiles(folder).Except(printed));
                 Assert.Equal(document, File.ReadAllBytes(file));
                 Assert.True(CashDrawer.GetInstance(s_DrawerName).Enabled);
             }
