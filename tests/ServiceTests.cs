@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
@@ -27,8 +26,6 @@ namespace PosHardware.Tests
 
     public class ServiceTests : IClassFixture<RunningProgram>
     {
-        private static readonly string s_DrawerName = ConfigurationManager.AppSettings["CashDrawerLogicalName"];
-
         [Fact]
         public void OpenCashDrawerOpensConfiguredDrawer()
         {
@@ -37,8 +34,8 @@ namespace PosHardware.Tests
             {
                 client.Service.OpenCashDrawer();
                 Assert.Equal(CashDrawerState.Open, client.NextNotification());
-                CashDrawer drawer = CashDrawer.GetInstance(s_DrawerName);
-                Assert.Equal(s_DrawerName, drawer.LogicalName);
+                CashDrawer drawer = CashDrawer.GetInstance(RunningProgram.DrawerName);
+                Assert.Equal(RunningProgram.DrawerName, drawer.LogicalName);
                 Assert.True(drawer.IsOpen);
                 LogFile.WaitFor(":info:OMS:Åpner kasseskuff", logLength);
                 Assert.Equal(CashDrawerState.Closed, client.NextNotification());
@@ -80,8 +77,7 @@ namespace PosHardware.Tests
         [Fact]
         public void PrintReportPrintsDocumentAndEnablesDrawer()
         {
-            string folder = Path.Combine(Directory.GetCurrentDirectory(), ConfigurationManager.AppSettings["PrinterName"]);
-            Directory.CreateDirectory(folder);
+            string folder = RunningProgram.PrinterFolder();
             string[] printed = Directory.GetFiles(folder);
             byte[] document = { 0x50, 0x4b, 0x03, 0x04, 0x00, 0xff, 0x10 };
             using (var client = new PosClient())
@@ -89,7 +85,7 @@ namespace PosHardware.Tests
                 client.Service.PrintReport(new Report { Data = Convert.ToBase64String(document) });
                 string file = Assert.Single(Directory.GetFiles(folder).Except(printed));
                 Assert.Equal(document, File.ReadAllBytes(file));
-                Assert.True(CashDrawer.GetInstance(s_DrawerName).Enabled);
+                Assert.True(CashDrawer.GetInstance(RunningProgram.DrawerName).Enabled);
             }
         }
 
@@ -97,7 +93,7 @@ namespace PosHardware.Tests
         public void CashDrawerHelperWorksDirectly()
         {
             int logLength = LogFile.Read().Length;
-            CashDrawer drawer = CashDrawer.GetInstance(s_DrawerName);
+            CashDrawer drawer = CashDrawer.GetInstance(RunningProgram.DrawerName);
             CashDrawerStatus? last = null;
             CashDrawerStatusUpdateEventHandler handler = (sender, args) => last = args.Status;
             drawer.CashDrawerStatusUpdate += handler;
@@ -118,7 +114,7 @@ namespace PosHardware.Tests
             finally
             {
                 drawer.CashDrawerStatusUpdate -= handler;
-                drawer.LogicalName = s_DrawerName;
+                drawer.LogicalName = RunningProgram.DrawerName;
             }
         }
     }
@@ -129,15 +125,13 @@ namespace PosHardware.Tests
     /// </summary>
     public class ServiceFaultTests
     {
-        private static readonly string s_DrawerName = ConfigurationManager.AppSettings["CashDrawerLogicalName"];
-
         [Fact]
         public void FetchCashDrawerSateFaultsWithoutDrawer()
         {
             int logLength = LogFile.Read().Length;
             using (new RunningProgram())
             {
-                CashDrawer drawer = CashDrawer.GetInstance(s_DrawerName);
+                CashDrawer drawer = CashDrawer.GetInstance(RunningProgram.DrawerName);
                 drawer.LogicalName = "";
                 try
                 {
@@ -146,7 +140,7 @@ namespace PosHardware.Tests
                 }
                 finally
                 {
-                    drawer.LogicalName = s_DrawerName;
+                    drawer.LogicalName = RunningProgram.DrawerName;
                 }
             }
             LogFile.WaitFor("Klarte ikke å finne logisk navn på kasseskuff", logLength);
@@ -156,8 +150,7 @@ namespace PosHardware.Tests
         [Fact]
         public void PrintReportFaultsOnDataThatIsNotBase64()
         {
-            string folder = Path.Combine(Directory.GetCurrentDirectory(), ConfigurationManager.AppSettings["PrinterName"]);
-            Directory.CreateDirectory(folder);
+            string folder = RunningProgram.PrinterFolder();
             int printed = Directory.GetFiles(folder).Length;
             int logLength = LogFile.Read().Length;
             using (new RunningProgram())

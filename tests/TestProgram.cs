@@ -19,6 +19,16 @@ namespace PosHardware.Tests
     /// </summary>
     public sealed class RunningProgram : IDisposable
     {
+        public static readonly string DrawerName = ConfigurationManager.AppSettings["CashDrawerLogicalName"];
+
+        /// <summary>
+        /// The printer stand-in's folder for the configured PrinterName.
+        /// </summary>
+        public static string PrinterFolder()
+        {
+            return Directory.CreateDirectory(Path.Combine(Directory.GetCurrentDirectory(), ConfigurationManager.AppSettings["PrinterName"])).FullName;
+        }
+
         private readonly Thread m_Thread;
         private MainForm m_Form;
 

@@ -23,10 +23,11 @@ namespace PosHardware
             // Opened here, so a failure reaches Program's unhandled-exception handlers.
             m_Host = new ServiceHost(typeof(PosHardwareService));
             m_Host.Open();
-            Logger.Info(LogSource.PosHardware, "PosHardwareService lytter på " + m_Host.Description.Endpoints[0].Address);
+            EndpointAddress address = m_Host.Description.Endpoints[0].Address;
+            Logger.Info(LogSource.PosHardware, "PosHardwareService lytter på " + address);
 
             Text = "PosHardware";
-            Controls.Add(new Label { Dock = DockStyle.Fill, Text = "PosHardwareService: " + m_Host.Description.Endpoints[0].Address });
+            Controls.Add(new Label { Dock = DockStyle.Fill, Text = "PosHardwareService: " + address });
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)

@@ -50,8 +50,6 @@ namespace ErrorReportServer
             string authorization = request.Headers["Authorization"];
             if (authorization == null || !authorization.StartsWith("Basic "))
                 context.Response.StatusCode = 401;
-            else if (request.HttpMethod != "POST")
-                context.Response.StatusCode = 405;
             else
             {
                 string body = new StreamReader(request.InputStream, request.ContentEncoding).ReadToEnd();

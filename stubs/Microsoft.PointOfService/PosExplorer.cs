@@ -17,21 +17,19 @@ namespace Microsoft.PointOfService
 
     public class DeviceInfo
     {
-        public DeviceInfo(DeviceType type, string logicalName)
+        public DeviceInfo(DeviceType type)
         {
             Type = type;
-            LogicalName = logicalName;
         }
 
         public DeviceType Type { get; private set; }
-        public string LogicalName { get; private set; }
     }
 
     public class PosExplorer
     {
         public DeviceInfo GetDevice(DeviceType type, string logicalName)
         {
-            return String.IsNullOrEmpty(logicalName) ? null : new DeviceInfo(type, logicalName);
+            return String.IsNullOrEmpty(logicalName) ? null : new DeviceInfo(type);
         }
 
         public PosCommon CreateInstance(DeviceInfo device)
