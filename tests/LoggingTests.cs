@@ -124,10 +124,14 @@ namespace PosHardware.Tests
                 Assert.True(StackTraceLogging.SendStackTrace(error));
                 var properties = new Dictionary<string, string> { { "Kasse", "1" } };
                 Assert.True(StackTraceLogging.SendStackTrace("Feiltype", "melding", "stakk", properties));
+                var logger = new StackTraceLogging(new StackTraceLoggingData(), new StackTraceSendLog());
+                Assert.True(StackTraceLogging.SendStackTrace(error, logger));
+                Assert.True(StackTraceLogging.SendStackTrace(error, logger));
+                Assert.True(StackTraceLogging.SendStackTrace(new Exception("uten indre"), logger));
 
                 StackTraceInfo[] reports = Directory.GetFiles(folder).OrderBy(f => f)
                     .Select(f => Json.DeserializeObject<StackTraceInfo>(File.ReadAllText(f))).ToArray();
-                Assert.Equal(2, reports.Length);
+                Assert.Equal(5, reports.Length);
                 Assert.Equal("System.InvalidOperationException", reports[0].Type.Name);
                 Assert.Equal("ytre", reports[0].ErrorMessage);
                 Assert.Equal(error.StackTrace, reports[0].Stacktrace);
@@ -136,6 +140,8 @@ namespace PosHardware.Tests
                 Assert.Equal("PosHardware", reports[0].ProductBuild.Name);
                 Assert.Equal("Feiltype", reports[1].Type.Name);
                 Assert.Equal(new Dictionary<string, string> { { "Kasse", "1" } }, reports[1].CustomProperties);
+                Assert.Equal(reports[0].CustomProperties, reports[3].CustomProperties);
+                Assert.Empty(reports[4].CustomProperties);
             }
             finally
             {

@@ -110,6 +110,7 @@ namespace PosHardware.Tests
 
                 drawer.LogicalName = "";
                 LogFile.WaitFor(":error:POS_Devices:Exception i CashDrawer.OpenDevice - Abort. Feilmelding: Klarte ikke å finne logisk navn på kasseskuff", logLength);
+                Assert.Equal("Kommunikasjon med kasseskuff er ikke opprettet", Assert.Throws<InvalidOperationException>(() => drawer.Open()).Message);
             }
             finally
             {
@@ -158,6 +159,29 @@ namespace PosHardware.Tests
                 Assert.Throws<FaultException>(() => client.Service.PrintReport(new Report { Data = "not base64!" }));
             LogFile.WaitFor(":error:OMS:Exception ved utskrift av rapport.", logLength);
             Assert.Equal(printed, Directory.GetFiles(folder).Length);
+        }
+
+        [Fact]
+        public void PrintReportThatFailsLeavesDrawerEnabled()
+        {
+            // The printer stand-in cannot print while a file stands where its folder should be.
+            string folder = RunningProgram.PrinterFolder();
+            Directory.Move(folder, folder + ".moved");
+            File.WriteAllText(folder, "");
+            try
+            {
+                using (new RunningProgram())
+                {
+                    using (var client = new PosClient())
+                        Assert.Throws<FaultException>(() => client.Service.PrintReport(new Report { Data = Convert.ToBase64String(new byte[] { 1 }) }));
+                    Assert.True(CashDrawer.GetInstance(RunningProgram.DrawerName).Enabled);
+                }
+            }
+            finally
+            {
+                File.Delete(folder);
+                Directory.Move(folder + ".moved", folder);
+            }
         }
     }
 }

@@ -120,10 +120,10 @@ namespace Logging
             }
             set
             {
-                // Null keeps the current dictionary. A non-null dictionary is kept by reference,
-                // so the caller's own dictionary receives the inner-exception entries.
-                if (value != null)
-                    _customProperties = value;                
+                // Null starts a new, empty dictionary, so nothing from an earlier report is sent
+                // again. A non-null dictionary is kept by reference, so the caller's own dictionary
+                // receives the inner-exception entries.
+                _customProperties = value ?? new Dictionary<string, string>();
             }
         }
 
@@ -135,15 +135,15 @@ namespace Logging
 
         /// <summary>
         /// Walks down the InnerException chain. For example, A wrapping B wrapping C adds Message1
-        /// and StackTrace1 for B, then Message2 and StackTrace2 for C. Dictionary.Add throws
-        /// ArgumentException if one of these keys is already present.
+        /// and StackTrace1 for B, then Message2 and StackTrace2 for C. A key that is already present
+        /// is overwritten.
         /// </summary>
         private void AddInnerExceptionToCustomProperties(Exception e, int count)
         {
             if (e != null && e.InnerException != null)
             {
-                _customProperties.Add("InnerException-StackTrace" + count, e.InnerException.StackTrace);
-                _customProperties.Add("InnerException-Message" + count, e.InnerException.Message);
+                _customProperties["InnerException-StackTrace" + count] = e.InnerException.StackTrace;
+                _customProperties["InnerException-Message" + count] = e.InnerException.Message;
                 AddInnerExceptionToCustomProperties(e.InnerException, count = count + 1);
             }
         }

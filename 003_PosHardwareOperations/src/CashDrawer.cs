@@ -57,8 +57,13 @@ namespace PosHardwareOperations
         /// Returns the last used drawer
         /// </summary>
         /// <returns>An instance of used cash drawer</returns>
+        /// <exception cref="InvalidOperationException">No drawer could be opened.</exception>
         private Microsoft.PointOfService.CashDrawer GetDrawerInstance()
         {
+            if (_drawer == null)
+            {
+                throw new InvalidOperationException(DEVICE_DISABLED_ERROR);
+            }
             return _drawer;
         }
 

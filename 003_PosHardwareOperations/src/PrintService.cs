@@ -91,7 +91,16 @@ namespace PosHardwareOperations
             DeviceInfo deviceInfo = posExplorer.GetDevice(DeviceType.PosPrinter, fLogicalName);
             PosPrinter printer = (PosPrinter)posExplorer.CreateInstance(deviceInfo);
             printer.Open();
-            printer.Claim(1000);
+            try
+            {
+                printer.Claim(1000);
+            }
+            catch (PosControlException)
+            {
+                // Not claimed, so only closed.
+                printer.Close();
+                throw;
+            }
 
             Enable(printer);
             // Makes the device raise an idle status once its queued output is done.
@@ -109,16 +118,20 @@ namespace PosHardwareOperations
                     return;
                 }
       
-                // The device is disabled right below, so this block runs at most once per wait.
-                if (printer.DeviceEnabled)
+                // Waits while the printer is still busy. The device is disabled right below, and
+                // overlapping ticks take turns, so this block runs at most once per wait.
+                lock (state)
                 {
-                    printer.DeviceEnabled = false;
-                    printer.Release();
-                    printer.Close();
+                    if (printer.DeviceEnabled && printer.State == ControlState.Idle)
+                    {
+                        printer.DeviceEnabled = false;
+                        printer.Release();
+                        printer.Close();
 
-                    ((TaskCompletionSource<bool>)state).SetResult(wasInErrorStateDuringTask);
-                    m_WaitCallbackTimer.Dispose();
-                    m_WaitCallbackTimer = null;
+                        ((TaskCompletionSource<bool>)state).SetResult(wasInErrorStateDuringTask);
+                        m_WaitCallbackTimer.Dispose();
+                        m_WaitCallbackTimer = null;
+                    }
                 }
             }, tcs, 1000, 50);
 

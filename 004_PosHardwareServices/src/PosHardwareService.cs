@@ -49,10 +49,12 @@ namespace PosHardwareServices
 
         private void CashDrawer_CashDrawerStatusUpdate(object sender, CashDrawerStatusUpdateEventArgs args)
         {
-            // Events after the client is gone are dropped, not queued.
-            if (m_Context != null)
+            // Events after the client is gone are dropped, not queued. Read once, as the loss of the
+            // client clears it on another thread.
+            var context = m_Context;
+            if (context != null)
             {
-                var callback = m_Context.GetCallbackChannel<IPosHardwareServiceCallback>();
+                var callback = context.GetCallbackChannel<IPosHardwareServiceCallback>();
                 // Any status other than Closed is reported to the client as Open.
                 var state = args.Status == PosHardwareOperations.CashDrawerStatus.Closed ? CashDrawerState.Closed : CashDrawerState.Open;
                 callback.NotifyCashDrawerStateChanged(state);
@@ -97,11 +99,17 @@ namespace PosHardwareServices
                 // rethrown.
                 using (MemoryStream stream = new MemoryStream(Convert.FromBase64String(report.Data)))
                 {
-                    // The drawer is disabled only while printing; if printing throws, Enabled is
-                    // not set back to true.
+                    // The drawer is disabled only while printing, and enabled again even if printing
+                    // throws.
                     PosHardwareOperations.CashDrawer.GetInstance(m_LogicalName).Enabled = false;
-                    PrintService.PrintReport(stream);
-                    PosHardwareOperations.CashDrawer.GetInstance(m_LogicalName).Enabled = true;
+                    try
+                    {
+                        PrintService.PrintReport(stream);
+                    }
+                    finally
+                    {
+                        PosHardwareOperations.CashDrawer.GetInstance(m_LogicalName).Enabled = true;
+                    }
                 }
             }
             catch (Exception ex)

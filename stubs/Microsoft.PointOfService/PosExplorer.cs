@@ -2,7 +2,8 @@
  * Stand-in for Microsoft.PointOfService (POS for .NET and its devices), not the real library: a
  * plain simulated cash drawer and receipt printer with only the members PosHardwareOperations
  * calls. Any non-empty logical name finds a device. The simulated drawer shuts itself a few
- * seconds after it opened, as a cashier would; the printer always has paper and a closed cover.
+ * seconds after it opened, as a cashier would; the printer is always idle, with paper and a closed
+ * cover.
  */
 using System;
 using System.Threading;
@@ -40,6 +41,12 @@ namespace Microsoft.PointOfService
         }
     }
 
+    public enum ControlState
+    {
+        Closed,
+        Idle
+    }
+
     public class PosControlException : Exception
     {
         public PosControlException(string message) : base(message) { }
@@ -63,6 +70,11 @@ namespace Microsoft.PointOfService
         private bool m_Enabled;
 
         public bool Claimed { get; private set; }
+
+        public ControlState State
+        {
+            get { return m_Opened ? ControlState.Idle : ControlState.Closed; }
+        }
 
         public void Open()
         {
