@@ -87,29 +87,25 @@ namespace Logging
 
         private ProductBuild CreateProductBuild()
         {
-            var productBuild = new ProductBuild()
+            return new ProductBuild()
             {
                 Name = "PosHardware",
                 Version = _dataObject.GetProductVersion()
             };
-            return productBuild;
         }
 
         private Customer CreateCustomer()
         {
-            var customer = new Customer()
+            return new Customer()
             {
                 LicenseNumber = _dataObject.GetLicenseNumber(),
                 Name = _dataObject.GetCustomerName()
             };
-            return customer;
         }
 
         private Type CreateType(string type)
         {
-            var errorType = new Type();
-            errorType.Name = type;
-            return errorType;
+            return new Type() { Name = type };
         }
 
         public Dictionary<string, string> CustomProperties
@@ -144,7 +140,7 @@ namespace Logging
             {
                 _customProperties["InnerException-StackTrace" + count] = e.InnerException.StackTrace;
                 _customProperties["InnerException-Message" + count] = e.InnerException.Message;
-                AddInnerExceptionToCustomProperties(e.InnerException, count = count + 1);
+                AddInnerExceptionToCustomProperties(e.InnerException, count + 1);
             }
         }
 

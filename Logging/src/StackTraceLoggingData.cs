@@ -30,8 +30,7 @@ namespace Logging
         /// Returns a new list on each call, so changing it does not affect later reports.
         /// </summary>
         public List<string> GetModuleList() {
-            var moduleList = new List<string>();
-            return moduleList;
+            return new List<string>();
         }
     }
 }

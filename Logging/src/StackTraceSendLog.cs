@@ -38,8 +38,7 @@ namespace Logging
 
         private string CreateJSON(StackTraceInfo stacktraceInfo)
         {
-            string dataObjectJSON = Json.SerializeObject(stacktraceInfo);
-            return dataObjectJSON;
+            return Json.SerializeObject(stacktraceInfo);
         }
 
         private WebClient CreateWebClient()

@@ -206,7 +206,7 @@ namespace PosHardwareOperations
                 {
                     try
                     {
-                        GetDrawerInstance().DeviceEnabled = (Boolean)value;
+                        GetDrawerInstance().DeviceEnabled = value;
                     }
                     catch (PosControlException ex)
                     {
